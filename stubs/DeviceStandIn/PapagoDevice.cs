@@ -41,7 +41,7 @@ namespace DeviceStandIn
                 case "GET /is.xml":
                     return new XElement("root",
                         new XElement("status", new XAttribute("device", Model), new XAttribute("location", Name)),
-                        new XElement("heartbeat", new XAttribute("mqtt", MqttOn ? 1 : 0))).ToString();
+                        new XElement("heartbeat")).ToString();
                 case "POST /savesettings.xml":
                     return new XElement("result", new XAttribute("status", Save(request))).ToString();
                 default:
