@@ -66,7 +66,7 @@ namespace CEMonitorAppSensorScanner
                         ip = ip2.Address.ToString();
                         mask = ip2.IPv4Mask.ToString();
                         prefix = ip2.PrefixLength;
-                        break;
+                        return (ip, mask, prefix);
                     }
                 }
             }
