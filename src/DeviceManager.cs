@@ -62,18 +62,18 @@ namespace CEMonitorAppSensorScanner
                     {
                         break;
                     }
-                    catch(Exception) {; }
+                    catch (Exception) { }
                 }
             }, ct);
 
-            Byte[] senddata = Encoding.UTF8.GetBytes("D");
+            byte[] senddata = Encoding.UTF8.GetBytes("D");
             await udpClient.SendAsync(senddata, senddata.Length, new IPEndPoint(IPAddress.Broadcast, port));
 
             try
             {
                 await task.WaitAsync(ct);
             }
-            catch (OperationCanceledException) { ; }
+            catch (OperationCanceledException) { }
             udpClient.Client.Dispose();
             udpClient.Close();
             return results;
@@ -112,18 +112,18 @@ namespace CEMonitorAppSensorScanner
                     {
                         break;
                     }
-                    catch (Exception) { ; }
+                    catch (Exception) { }
                 }
             }, ct);
 
-            byte[] senddata = new byte[] { 0x00, 0x00, 0x00, (byte)246 };
+            byte[] senddata = new byte[] { 0x00, 0x00, 0x00, 246 };
             await udpClient.SendAsync(senddata, senddata.Length, new IPEndPoint(IPAddress.Broadcast, port));
 
             try
             {
                 await task.WaitAsync(ct);
             }
-            catch (OperationCanceledException) { ; }
+            catch (OperationCanceledException) { }
 
             if (foundedDevices.Any())
             {
@@ -151,8 +151,8 @@ namespace CEMonitorAppSensorScanner
             {
                 DefaultRequestHeaders =
                 {
-                    Authorization = new AuthenticationHeaderValue("Basic", "" +
-                        Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes(
+                    Authorization = new AuthenticationHeaderValue("Basic",
+                        Convert.ToBase64String(Encoding.ASCII.GetBytes(
                          $"{yourusername}:{yourpwd}")))
                 }
             };
@@ -172,7 +172,7 @@ namespace CEMonitorAppSensorScanner
 
             var content = new FormUrlEncodedContent(values);
             var response = await httpclient.PostAsync(url, content).ConfigureAwait(false);
-            return response.StatusCode == System.Net.HttpStatusCode.OK;
+            return response.StatusCode == HttpStatusCode.OK;
         }
 
         public static async Task<bool> TrySetupMQTT_InveoNanoT(HttpClient httpclient, string ip)
@@ -193,7 +193,7 @@ namespace CEMonitorAppSensorScanner
             url = "http://" + ip + "/protect/reboot.htm";
             content = new FormUrlEncodedContent(new Dictionary<string, string>());
             var response = await httpclient.PostAsync(url, content).ConfigureAwait(false);
-            return response.StatusCode == System.Net.HttpStatusCode.OK;
+            return response.StatusCode == HttpStatusCode.OK;
         }
         #endregion
 
@@ -230,7 +230,7 @@ namespace CEMonitorAppSensorScanner
             //<root><set box="0" /></root>
             var content = new StringContent("<root><set box=\"0\" /></root>", Encoding.UTF8, "text/xml");
             var response = await httpClient.PostAsync(url, content).ConfigureAwait(false);
-            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 var respContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 cmd1_Success = respContent != null && respContent.Contains("<result status=\"1\" />");
@@ -243,15 +243,15 @@ namespace CEMonitorAppSensorScanner
             sb.Append("num00=\"1\" ");//MQTT enabled
             sb.Append("num01=\"1883\" num02=\"1\" ");//MQTT port
             sb.Append("num03=\"0\" num05=\"0\" ");
-            sb.Append($"str01=\"{"broker.hivemq.com"}\" str02=\"{topic}\" ");
-            sb.Append($"str03=\"\" str05=\"\" />");
+            sb.Append($"str01=\"broker.hivemq.com\" str02=\"{topic}\" ");
+            sb.Append("str03=\"\" str05=\"\" />");
             sb.AppendLine();
             sb.AppendLine("</root>");
           
 
             content = new StringContent(sb.ToString(), Encoding.UTF8, "text/xml");
             response = await httpClient.PostAsync(url, content).ConfigureAwait(false);
-            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 var respContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 cmd2_Success = respContent != null && respContent.Contains("<result status=\"1\" />");
@@ -260,7 +260,7 @@ namespace CEMonitorAppSensorScanner
             //<root><set box="99" /></root>
             content = new StringContent("<root><set box=\"99\" /></root>", Encoding.UTF8, "text/xml");
             response = await httpClient.PostAsync(url, content).ConfigureAwait(false);
-            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 var respContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 cmd3_Success = respContent != null && respContent.Contains("<result status=\"2\" />");

@@ -80,7 +80,7 @@ namespace CEMonitorAppSensorScanner
         {
             if(!list.Any(x=> x.Export))
             {
-                MessageBox.Show($"Please select items to export.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("Please select items to export.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
@@ -132,7 +132,7 @@ namespace CEMonitorAppSensorScanner
         {
             if (!list.Any(x => x.Export))
             {
-                MessageBox.Show($"Please select items to config MQTT.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("Please select items to config MQTT.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
@@ -212,7 +212,7 @@ namespace CEMonitorAppSensorScanner
                     {
                         UseShellExecute = true,
                     };
-                    System.Diagnostics.Process.Start(sInfo);
+                    Process.Start(sInfo);
                 }
             }
         }
