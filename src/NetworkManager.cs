@@ -18,12 +18,12 @@ namespace CEMonitorAppSensorScanner
             if (ni is null)
                 return "";
 
-            byte[] arrGuidBytes = ni.GetPhysicalAddress().GetAddressBytes();
+            byte[] macBytes = ni.GetPhysicalAddress().GetAddressBytes();
             string res = "";
-            for (int i = 0; i < arrGuidBytes.Length; i++)
+            for (int i = 0; i < macBytes.Length; i++)
             {
-                res += arrGuidBytes[i].ToString("X2");
-                if (i != arrGuidBytes.Length - 1)
+                res += macBytes[i].ToString("X2");
+                if (i != macBytes.Length - 1)
                     res += ":";
             }
             return res;
@@ -46,32 +46,23 @@ namespace CEMonitorAppSensorScanner
 
         public static (string ip, string mask, int prefix) GetCurrentIP()
         {
-            var ip = "";
-            var mask = "";
-            var prefix = 0;
-
             foreach (NetworkInterface item in NetworkInterface.GetAllNetworkInterfaces())
             {
                 if (item.NetworkInterfaceType != NetworkInterfaceType.Ethernet)
                     continue;
 
-                foreach (var ip2 in item.GetIPProperties().UnicastAddresses)
+                foreach (var unicast in item.GetIPProperties().UnicastAddresses)
                 {
-                    if (ip2.Address.AddressFamily == AddressFamily.InterNetwork &&
-                        !ip2.Address.IsIPv6LinkLocal &&
-                        !ip2.Address.IsIPv6Multicast &&
-                        !ip2.Address.IsIPv6SiteLocal &&
-                        !ip2.Address.IsIPv6Teredo)
-                    {
-                        ip = ip2.Address.ToString();
-                        mask = ip2.IPv4Mask.ToString();
-                        prefix = ip2.PrefixLength;
-                        return (ip, mask, prefix);
-                    }
+                    if (unicast.Address.AddressFamily == AddressFamily.InterNetwork &&
+                        !unicast.Address.IsIPv6LinkLocal &&
+                        !unicast.Address.IsIPv6Multicast &&
+                        !unicast.Address.IsIPv6SiteLocal &&
+                        !unicast.Address.IsIPv6Teredo)
+                        return (unicast.Address.ToString(), unicast.IPv4Mask.ToString(), unicast.PrefixLength);
                 }
             }
 
-            return (ip, mask, prefix);
+            return ("", "", 0);
         }
     }
 }
